@@ -52,7 +52,7 @@ namespace tbkey
 
         private void Login_Load(object sender, EventArgs e)
         {
-            ThreadPool.QueueUserWorkItem((object o) => { new Helper().CheckUpgrade("www.garbedex.example/soft/tbkey","<UPDATE_KEY>",this); });
+            ThreadPool.QueueUserWorkItem((object o) => { new Helper().CheckUpgrade(Settings.Default.UpdateSite,"<UPDATE_KEY>",this); });
 
             if (File.Exists(@"Config.dat"))
             {
@@ -66,7 +66,7 @@ namespace tbkey
                 if (this.autonum == "1")
                 {
                     this.pwd = MyEncrypt.Encrypt(this.pass.Trim());
-                    this.sqlEnter("203.0.113.10,7533", "garbedex", "garbedex", "<DB_PASSWORD>", this.sid, this.pwd);
+                    this.sqlEnter(Settings.Default.SqlServer, "garbedex", "garbedex", "<DB_PASSWORD>", this.sid, this.pwd);
                 }
             }
             else
@@ -195,7 +195,7 @@ namespace tbkey
                 else
                 {
                     this.pwd = MyEncrypt.Encrypt(this.pass.Trim());
-                    this.sqlEnter("203.0.113.10,7533", "garbedex", "garbedex", "<DB_PASSWORD>", this.sid, this.pwd);
+                    this.sqlEnter(Settings.Default.SqlServer, "garbedex", "garbedex", "<DB_PASSWORD>", this.sid, this.pwd);
                 }
             }
         }
