@@ -227,7 +227,7 @@ namespace tbkey
 
         private void cB_auto_CheckedChanged(object sender, EventArgs e)
         {
-            this.autonum = "1";
+            this.autonum = this.cB_auto.Checked ? "1" : "0";
             this.cB_remember.Checked = true;
         }
 

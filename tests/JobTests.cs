@@ -65,7 +65,7 @@ namespace tbkey.Tests
             return login;
         }
 
-        static List<Form> LogIn(string user, string pass, bool remember = false, bool auto = false)
+        static List<Form> LogIn(string user, string pass, bool remember = false, bool auto = false, bool untick = false)
         {
             return Run(() =>
             {
@@ -73,6 +73,7 @@ namespace tbkey.Tests
                 login.tB_user.Text = user;
                 login.tB_pass.Text = pass;
                 ((CheckBox)login.Controls["cB_remember"]).Checked = remember;
+                ((CheckBox)login.Controls["cB_auto"]).Checked = auto || untick;
                 ((CheckBox)login.Controls["cB_auto"]).Checked = auto;
                 login.bT_start.PerformClick();
                 login.Close();
@@ -178,6 +179,8 @@ namespace tbkey.Tests
             Login next = null;
             Assert.Empty(Run(() => { next = Open(); next.Close(); }));
             Assert.Equal("auto|pw", next.tB_user.Text + "|" + next.tB_pass.Text);
+            Assert.Single(LogIn("auto", "pw", untick: true).OfType<FrmMain>());
+            Assert.Empty(Run(() => Open().Close()));
             Assert.Single(LogIn("auto", "pw", auto: true).OfType<FrmMain>());
             List<Form> seen = Run(() => { next = new Login(); next.Show(); }, f =>
             {
