@@ -45,7 +45,7 @@ namespace tbkey
                 sqlCommand.Parameters.Add("@pwd", SqlDbType.VarChar).Value = MyEncrypt.Encrypt(this.tB_new.Text.Trim());
                 sqlCommand.ExecuteNonQuery();
                 MessageBox.Show("密码修改成功！", "提示");
-                base.Close();
+                this.Close();
             }
             catch (Exception ex)
             {
@@ -67,7 +67,7 @@ namespace tbkey
             this.tB_old = new TextBox();
             this.tB_new = new TextBox();
             this.bT_change = new Button();
-            SuspendLayout();
+            this.SuspendLayout();
             // 
             // lB_user
             // 

@@ -24,7 +24,7 @@ namespace tbkey
             this.button1 = new Button();
             this.checkBox1 = new CheckBox();
             ((ISupportInitialize)(this.numericUpDown1)).BeginInit();
-            SuspendLayout();
+            this.SuspendLayout();
             // 
             // label9
             // 

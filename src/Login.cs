@@ -139,7 +139,7 @@ namespace tbkey
                             }
                             this.Hide();
                             frmMain.ShowDialog();
-                            base.Close();
+                            this.Close();
                             return;
                         }
                     }
@@ -202,7 +202,7 @@ namespace tbkey
 
         private void bT_stop_Click(object sender, EventArgs e)
         {
-            base.Close();
+            this.Close();
         }
 
         private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
@@ -266,7 +266,7 @@ namespace tbkey
             this.label2 = new Label();
             ((ISupportInitialize)(this.pictureBox1)).BeginInit();
             this.panel3.SuspendLayout();
-            SuspendLayout();
+            this.SuspendLayout();
             // 
             // bT_stop
             // 

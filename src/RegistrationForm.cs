@@ -50,7 +50,7 @@ namespace tbkey
                 sqlCommand.Parameters.Add("@date", SqlDbType.DateTime).Value = DateTime.Now.AddDays(7);
                 sqlCommand.ExecuteNonQuery();
                 MessageBox.Show("注册成功！可免费试用七天", "提示");
-                base.Close();
+                this.Close();
             }
             catch (Exception ex)
             {
@@ -70,7 +70,7 @@ namespace tbkey
             this.tB_user = new TextBox();
             this.tB_pass = new TextBox();
             this.bT_reg = new Button();
-            SuspendLayout();
+            this.SuspendLayout();
             // 
             // lB_user
             // 
